@@ -303,7 +303,7 @@ namespace LanlaVan
 
             // 0. Background
             spriteBatch.Begin(SpriteSortMode.Deferred);
-            spriteBatch.Draw(background.tx, new RectangleF(0.0f, 0.0f, SWidth, SHeight), Color.White);
+            spriteBatch.Draw(background.ResourceView, new RectangleF(0.0f, 0.0f, SWidth, SHeight), Color.White);
             spriteBatch.End();
 
             // 1. characters             
@@ -318,7 +318,7 @@ namespace LanlaVan
             dvc.OutputMerger.SetRenderTargets(BackBuff_RendTargView);                          
 
             // SDFSpriteBatch for distorted with underwater shader
-            distortBatch.Begin(renderTarg.tex, states.nonPremultiplied);
+            distortBatch.Begin(renderTarg.Texture, states.nonPremultiplied);
             distortBatch.Draw(new Rectangle(0, 0, SWidth, SHeight), Vector2.Zero, Vector2.One, 0, Color.White, SpriteBatchDistort.FlipEffect.None);
             
             // water shader ps
