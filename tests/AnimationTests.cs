@@ -44,7 +44,7 @@ a 60 0 60 0 60 0 60 0
             sheet.LoadTexture(dev, "FenteviaBreath1.dds");
             batch.Begin(sheet, null);
             player.Draw(Color.White);
-            float x = Reflect.Get<VertPosColTex[]>(batch, "vertices")[0].Position.X;
+            float x = Reflect.Vertex(batch, 0).X;
             batch.End();
             return x;
         }
@@ -111,7 +111,7 @@ a 60 0 60 0 60 0 60 0
                 player.Update();
 
             Assert.Equal(100 - 62, DrawnX(), 3);
-            Assert.Equal(103, Reflect.Get<VertPosColTex[]>(batch, "vertices")[0].Position.Y, 3);
+            Assert.Equal(103, Reflect.Vertex(batch, 0).Y, 3);
         }
     }
 }

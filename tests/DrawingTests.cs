@@ -38,7 +38,7 @@ namespace LanlaVan.Tests
 
         void AssertCorner(int index, float x, float y, string array = "vertices")
         {
-            Vector3 position = Reflect.Get<VertPosColTex[]>(batch, array)[index].Position;
+            Vector3 position = Reflect.Vertex(batch, index, array);
             Assert.Equal(x, position.X, 3);
             Assert.Equal(y, position.Y, 3);
         }
