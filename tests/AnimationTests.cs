@@ -26,6 +26,7 @@ a 60 0 60 0 60 0 60 0
         SpriteBatchDistort batch;
         FenteviaMotion motion;
         FenteviaPlayer player;
+        TextureM sheet;
 
         public AnimationTests()
         {
@@ -35,13 +36,12 @@ a 60 0 60 0 60 0 60 0
             File.WriteAllText(name + ".txt", Data);
             motion.Load_TXT(name, Vector2.One, false, false);
             player = new FenteviaPlayer("S", new Vector2(100, 100), motion, batch);
+            sheet = Reflect.Sheet(dev);
         }
 
         // The first corner's x as the player draws it.
         float DrawnX()
         {
-            TextureM sheet = new TextureM();
-            sheet.LoadTexture(dev, "FenteviaBreath1.dds");
             batch.Begin(sheet, null);
             player.Draw(Color.White);
             float x = Reflect.Vertex(batch, 0).X;

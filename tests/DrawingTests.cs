@@ -22,13 +22,6 @@ namespace LanlaVan.Tests
             batch = Reflect.NewBatch(out dev);
         }
 
-        TextureM Sheet()
-        {
-            TextureM sheet = new TextureM();
-            sheet.LoadTexture(dev, "FenteviaBreath1.dds");
-            return sheet;
-        }
-
         static DataStream Map(Buffer buffer, DeviceContext dvc)
         {
             DataStream stream;
@@ -46,7 +39,7 @@ namespace LanlaVan.Tests
         [Fact]
         public void QuadCornersFollowScaleOffsetsAndRotation()
         {
-            batch.Begin(Sheet(), null);
+            batch.Begin(Reflect.Sheet(dev), null);
             // Scale 2 x 3 grows the 40 x 20 source and the corner offsets with it.
             batch.Draw(new Rectangle(0, 0, 40, 20), new Vector2(100, 50), Vector2.Zero, new Vector2(2, 3), 0, 1, 2, 0, 0, -1, 1, 0, 0, Color.White, Color.White, Color.White, Color.White);
             AssertCorner(0, 102, 56);
@@ -76,7 +69,7 @@ namespace LanlaVan.Tests
         [Fact]
         public void AFullBufferOf8192VerticesIsDrawnAndTheBatchGoesOn()
         {
-            batch.Begin(Sheet(), null);
+            batch.Begin(Reflect.Sheet(dev), null);
             for (int i = 0; i <= 2048; i++)
                 batch.Draw(new Rectangle(0, 0, 1, 1), new Vector2(i, 0), Vector2.Zero, Vector2.One, 0, Color.White);
 
@@ -92,7 +85,7 @@ namespace LanlaVan.Tests
         [Fact]
         public void DrawStringFastPlacesTheSheetsGlyphsAndBreaksLines()
         {
-            batch.Begin(Sheet(), null);
+            batch.Begin(Reflect.Sheet(dev), null);
             batch.DrawStringFast("A B\nC", new Vector2(10, 20), Color.White);
 
             // 'A' is 9 wide at x 2 to 11, y 66 to 94 of the 256 x 256 sheet; its quad is centred

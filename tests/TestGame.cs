@@ -83,6 +83,14 @@ namespace LanlaVan.Tests
             return batch;
         }
 
+        /// <summary>The shipped 128 x 128 sprite sheet, to begin a batch with.</summary>
+        public static TextureM Sheet(Device dev)
+        {
+            TextureM sheet = new TextureM();
+            sheet.LoadTexture(dev, "FenteviaBreath1.dds");
+            return sheet;
+        }
+
         public static Vector3 Vertex(SpriteBatchDistort batch, int index, string array = "vertices")
         {
             return Get<VertPosColTex[]>(batch, array)[index].Position;
