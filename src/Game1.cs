@@ -81,6 +81,7 @@ namespace LanlaVan
                 SwapEffect = SwapEffect.Discard,
                 Usage = Usage.RenderTargetOutput
             };
+            dev.Dispose();
             Device.CreateWithSwapChain(DriverType.Hardware, DeviceCreationFlags.None, swapDesc,  out dev, out swapChain);
 
             dvc = dev.ImmediateContext;

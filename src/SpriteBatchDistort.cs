@@ -19,9 +19,9 @@ namespace LanlaVan
     {
         public enum FlipEffect
         {
-            FlipHorizontally,
-            FlipVertically,
-            None
+            FlipHorizontally = 1,
+            FlipVertically = 2,
+            None = 0
         }
 
         #region variables
@@ -285,10 +285,10 @@ namespace LanlaVan
             // size rules that Direct3D 11 enforces.
             BufferDescription csbd = new BufferDescription()
             {
-                Usage = ResourceUsage.Dynamic,
+                Usage = ResourceUsage.Default,
                 SizeInBytes = vsize,
                 BindFlags = BindFlags.ConstantBuffer,
-                CpuAccessFlags = CpuAccessFlags.Write,
+                CpuAccessFlags = CpuAccessFlags.None,
             };
 
             // Create constant buffer
@@ -349,7 +349,7 @@ namespace LanlaVan
             // Setup the Determined
             view = Matrix.LookAtRH(default_cam, new Vector3(default_cam.X, default_cam.Y, 0f), Vector3.Down);
 
-            proj = Matrix.PerspectiveFovRH((float)Math.PI / 4f, (float)-viewport.Width / (float)viewport.Height, 0.1f, 2000f);
+            proj = Matrix.PerspectiveFovRH((float)Math.PI / 4f, (float)viewport.Width / (float)viewport.Height, 0.1f, 2000f);
 
             ViewProj = view*proj;
             
@@ -591,7 +591,6 @@ namespace LanlaVan
                 
                 if ((flip & FlipEffect.FlipHorizontally) != 0)
                 {
-                    // not implemented
                     float temp = u2;
                     u2 = u1;
                     u1 = temp;
@@ -679,7 +678,6 @@ namespace LanlaVan
 
             if ((flip & FlipEffect.FlipHorizontally) != 0)
             {
-                // not implemented
                 float temp = u2;
                 u2 = u1;
                 u1 = temp;
@@ -967,9 +965,9 @@ namespace LanlaVan
             Matrix temp_WorldViewProj = txwrld * txview * txproj;
             
             // Update transform matrix
-            vs_vars.MatrixTransform = WorldViewProj;
+            vs_vars.MatrixTransform = temp_WorldViewProj;
 
-            dvc.UpdateSubresource(ref WorldViewProj, constantBufferVS);
+            dvc.UpdateSubresource(ref temp_WorldViewProj, constantBufferVS);
 
             // Text always uses the built-in shader and the font texture, even when a custom shader
             // is set.
@@ -1375,7 +1373,7 @@ namespace LanlaVan
             float angle = (float)Math.Atan2(delta.Y, delta.X);
             // Forcing a 1x1 source makes the scale equal the line's pixel size: length by
             // thickness.
-            if (pixel.Width > 0)
+            if (pixel.Width != 1 || pixel.Height != 1)
             {
                 pixel.Width = 1;
                 pixel.Height = 1;

@@ -30,14 +30,13 @@ namespace LanlaVan
             // in order to get direct access to the pixel data, need a handle on the raw Texture2D resource
             using (SharpDX.Direct3D11.Resource resource = temp.Resource)
             // got to the raw resource
-            using (SharpDX.Direct3D11.Texture2D texture2D = resource.QueryInterface<SharpDX.Direct3D11.Texture2D>())
-                // have a handle on the current texture 
             {
-                texels = texture2D;
+                // have a handle on the current texture; texels keeps it until Dispose
+                texels = resource.QueryInterface<SharpDX.Direct3D11.Texture2D>();
                 width = texels.Description.Width;
                 height = texels.Description.Height;
             }
-            // texture2D disposed, resource disposed
+            // resource disposed
         }
         /// <summary>
         /// Width and height are taken as given rather than read from the view, and texels stays

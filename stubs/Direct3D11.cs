@@ -342,8 +342,10 @@ namespace SharpDX.Direct3D11
 
         public void UnmapSubresource(Buffer buffer, int subresource) { }
 
+        /// <summary>As on Direct3D 11, a Dynamic buffer takes no update: it is written by mapping.</summary>
         public void UpdateSubresource<T>(ref T data, Buffer buffer) where T : struct
         {
+            if (buffer.Description.Usage == ResourceUsage.Dynamic) return;
             Marshal.StructureToPtr(data, buffer.Memory, false);
         }
 

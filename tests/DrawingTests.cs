@@ -56,6 +56,66 @@ namespace LanlaVan.Tests
         }
 
         [Fact]
+        public void FlipHorizontallySwapsTheTextureColumns()
+        {
+            batch.Begin(Reflect.Sheet(dev), null);
+            batch.Draw(new Rectangle(32, 0, 32, 32), Vector2.Zero, Vector2.Zero, Vector2.One, 0, Color.White, SpriteBatchDistort.FlipEffect.FlipHorizontally);
+            batch.DrawTransformedVertices(new Rectangle(32, 0, 32, 32), Vector2.Zero, Vector2.Zero, Vector2.UnitX, Vector2.One, Vector2.UnitY, Color.White, SpriteBatchDistort.FlipEffect.FlipHorizontally);
+
+            VertPosColTex[] quads = Reflect.Get<VertPosColTex[]>(batch, "vertices");
+            foreach (int first in new[] { 0, 4 })
+            {
+                Assert.Equal(new Vector2(0.5f, 0), quads[first].TextureCoordinate);
+                Assert.Equal(new Vector2(0.25f, 0.25f), quads[first + 2].TextureCoordinate);
+            }
+        }
+
+        [Fact]
+        public void DrawLineWithAnEmptyRectangleIsAsLongAndThickAsAsked()
+        {
+            batch.Begin(Reflect.Sheet(dev), null);
+            batch.DrawLine(Rectangle.Empty, Vector2.Zero, new Vector2(30, 40), Color.White);
+
+            // Length 50 along (0.6, 0.8), thickness 2 across it.
+            Vector3 start = Reflect.Vertex(batch, 0);
+            Assert.Equal(50, (Reflect.Vertex(batch, 1) - start).Length(), 3);
+            Assert.Equal(2, (Reflect.Vertex(batch, 3) - start).Length(), 3);
+        }
+
+        [Fact]
+        public void WorldAndCameraChangesReachTheShaderAndTextKeepsItsSnapshot()
+        {
+            Buffer constants = Reflect.Get<Buffer>(batch, "constantBufferVS");
+            Func<Vector3, Vector3> shaderSees = point =>
+            {
+                using (DataStream stream = Map(constants, dev.ImmediateContext))
+                    return Vector3.TransformCoordinate(point, stream.Read<Matrix>());
+            };
+            Vector3 pixel100 = shaderSees(new Vector3(100, 0, 0));
+
+            batch.Begin(Reflect.Sheet(dev), null);
+            batch.SetWorld(Matrix.Translation(100, 0, 0));
+            batch.Draw(new Rectangle(0, 0, 10, 10), Vector2.Zero, Vector2.Zero, Vector2.One, 0, Color.White);
+            batch.EndVerts();
+            Assert.Equal(pixel100, shaderSees(Vector3.Zero));
+
+            // Text is drawn last, with the matrices taken when the batch was made.
+            batch.Begin(Reflect.Sheet(dev), null);
+            batch.Draw(new Rectangle(0, 0, 10, 10), Vector2.Zero, Vector2.Zero, Vector2.One, 0, Color.White);
+            batch.DrawStringFast("A", Vector2.Zero, Color.White);
+            batch.End();
+            Assert.Equal(pixel100, shaderSees(new Vector3(100, 0, 0)));
+
+            // The perspective camera keeps right on the right, as a batch made for 3D does.
+            batch.SetWorld(Matrix.Identity);
+            batch.Use3DCamera();
+            batch.Begin(Reflect.Sheet(dev), null);
+            batch.Draw(new Rectangle(0, 0, 10, 10), Vector2.Zero, Vector2.Zero, Vector2.One, 0, Color.White);
+            batch.End();
+            Assert.True(shaderSees(new Vector3(1024, 384, 0)).X > 0);
+        }
+
+        [Fact]
         public void DrawsBeforeBeginAreDropped()
         {
             batch.Draw(new Rectangle(0, 0, 10, 10), Vector2.Zero, Vector2.Zero, Vector2.One, 0, Color.White);
