@@ -21,6 +21,6 @@ namespace LanlaVan
         public float Bottom;
         public float Width;
         public float Height;
-        public float InverseWidth;
+        public float HalfWidth;
     }
 }

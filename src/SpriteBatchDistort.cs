@@ -1184,9 +1184,9 @@ namespace LanlaVan
                             fd[i].Width = fd[i].Right - fd[i].Left;
                             fd[i].Height = fd[i].Bottom - fd[i].Top;
                             average_width += fd[i].Width;
-                            // Despite its name, this holds half the width. DrawStringFast uses it
-                            // as the half-extent either side of the glyph centre.
-                            fd[i].InverseWidth = fd[i].Width * 0.5f;
+                            // Half the width: DrawStringFast uses it as the half-extent either
+                            // side of the glyph centre.
+                            fd[i].HalfWidth = fd[i].Width * 0.5f;
                             // The index stops rising at 130, so extra glyphs on the sheet cannot
                             // write past fd.
                             if (i < 128 + 2)
@@ -1300,7 +1300,7 @@ namespace LanlaVan
 
                     // Every glyph is drawn at the height of the space glyph. Only the width varies
                     // per glyph.
-                    w = fd[j].InverseWidth * default_font_size;
+                    w = fd[j].HalfWidth * default_font_size;
 
                     // Glyph bounds in pixels are turned into 0-to-1 UVs of the font sheet.
                     x1 = fd[j].Left * wpx;
