@@ -807,8 +807,8 @@ namespace LanlaVan
 
                 // Draw texture vertices
 
-                // number of triangles to draw
-                int primcount = (vertex_count / 2) * 3;
+                // number of indices to draw
+                int indexCount = (vertex_count / 2) * 3;
 
                 // DrawIndexed takes an index count: 4 vertices make 6 indices, so 8 vertices give
                 // 8/2*3 = 12.
@@ -852,7 +852,7 @@ namespace LanlaVan
                 }
 
                 dvc.PixelShader.SetSampler(0, _samplerState);
-                dvc.DrawIndexed(primcount, 0, 0);
+                dvc.DrawIndexed(indexCount, 0, 0);
 
             }
 
@@ -894,8 +894,8 @@ namespace LanlaVan
 
             // Draw texture vertices
 
-            // number of triangles to draw
-            int primcount = (vertex_count / 2) * 3;
+            // number of indices to draw
+            int indexCount = (vertex_count / 2) * 3;
 
             DataStream vds;
             dvc.MapSubresource(vertexBuffer, MapMode.WriteDiscard, SharpDX.Direct3D11.MapFlags.None, out vds);
@@ -931,7 +931,7 @@ namespace LanlaVan
             }
         
             dvc.PixelShader.SetSampler(0, _samplerState);
-            dvc.DrawIndexed(primcount, 0, 0);
+            dvc.DrawIndexed(indexCount, 0, 0);
         }
 
         /// <summary>
@@ -952,7 +952,7 @@ namespace LanlaVan
             if (vertex_count < 3) Setup();
 
             // setup font texture in shader
-            int textexprimcount = (texvert_count / 2) * 3;
+            int textIndexCount = (texvert_count / 2) * 3;
 
             // This replaces any sprite vertices in the shared buffer, so sprite drawing must be
             // finished first.
@@ -975,7 +975,7 @@ namespace LanlaVan
             dvc.PixelShader.SetShaderResource(0, fontTexture.ResourceView);
 
             dvc.PixelShader.SetSampler(0, _samplerState);
-            dvc.DrawIndexed(textexprimcount, 0, 0);
+            dvc.DrawIndexed(textIndexCount, 0, 0);
            
         }
 
