@@ -35,7 +35,7 @@ namespace LanlaVan
 
         private GraphicsDevice graphics;
         private SpriteBatch spriteBatch;
-        private ShaderResourceView temp;      
+        private ShaderResourceView backgroundView;      
 
         // Other Variables
         private Input inp;
@@ -133,8 +133,8 @@ namespace LanlaVan
         {
             int index = 0;
             // Load background
-            temp = (ShaderResourceView)Texture.Load(graphics, "background.dds", TextureFlags.ShaderResource, ResourceUsage.Immutable);
-            background = new TextureM(temp);
+            backgroundView = (ShaderResourceView)Texture.Load(graphics, "background.dds", TextureFlags.ShaderResource, ResourceUsage.Immutable);
+            background = new TextureM(backgroundView);
 
             // Load character specific data
             float scaleforresolution = 0.86f;
@@ -188,7 +188,7 @@ namespace LanlaVan
         public void Unload()
         {
             renderTarg.Dispose();
-            temp.Dispose();
+            backgroundView.Dispose();
             BackBuff_RendTargView.Dispose();          
             waterPS.Dispose();
             distortBatch.Dispose();

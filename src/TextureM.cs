@@ -24,11 +24,11 @@ namespace LanlaVan
             width = 0; height = 0;
         }
 
-        public TextureM(SharpDX.Direct3D11.ShaderResourceView temp)
+        public TextureM(SharpDX.Direct3D11.ShaderResourceView view)
         {
-            ResourceView = temp;
+            ResourceView = view;
             // in order to get direct access to the pixel data, need a handle on the raw Texture2D resource
-            using (SharpDX.Direct3D11.Resource resource = temp.Resource)
+            using (SharpDX.Direct3D11.Resource resource = view.Resource)
             // got to the raw resource
             {
                 // have a handle on the current texture; texels keeps it until Dispose
@@ -42,9 +42,9 @@ namespace LanlaVan
         /// Width and height are taken as given rather than read from the view, and texels stays
         /// null, so later release touches only the view.
         /// </summary>
-        public TextureM(ShaderResourceView temp, int wide, int high)
+        public TextureM(ShaderResourceView view, int wide, int high)
         {
-            ResourceView = temp;
+            ResourceView = view;
             width = wide; height = high;
         }
 
