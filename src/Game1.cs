@@ -133,7 +133,7 @@ namespace LanlaVan
         {
             int index = 0;
             // Load background
-            backgroundView = (ShaderResourceView)Texture.Load(graphics, "background.dds", TextureFlags.ShaderResource, ResourceUsage.Immutable);
+            backgroundView = Texture.Load(graphics, "background.dds", TextureFlags.ShaderResource, ResourceUsage.Immutable);
             background = new TextureM(backgroundView);
 
             // Load character specific data

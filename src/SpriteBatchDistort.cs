@@ -34,7 +34,6 @@ namespace LanlaVan
         private float z;
 
         private float u1,v1,u2,v2;
-        private Rectangle tempRect = new Rectangle(0,0,0,0);
         
        
         // batch draw buffers
@@ -266,7 +265,7 @@ namespace LanlaVan
             view = Matrix.LookAtRH(default_cam, new Vector3(default_cam.X, default_cam.Y, 0f), Vector3.Down);
             
             // 45-degree perspective. This is replaced when cameraFor2D is true.
-            proj = Matrix.PerspectiveFovRH((float)Math.PI / 4f, (float)viewport.Width / (float)viewport.Height, 0.1f, 2000f);
+            proj = Matrix.PerspectiveFovRH((float)Math.PI / 4f, (float)viewport.Width / viewport.Height, 0.1f, 2000f);
 
             wrld = Matrix.Identity;
 
@@ -349,7 +348,7 @@ namespace LanlaVan
             // Setup the Determined
             view = Matrix.LookAtRH(default_cam, new Vector3(default_cam.X, default_cam.Y, 0f), Vector3.Down);
 
-            proj = Matrix.PerspectiveFovRH((float)Math.PI / 4f, (float)viewport.Width / (float)viewport.Height, 0.1f, 2000f);
+            proj = Matrix.PerspectiveFovRH((float)Math.PI / 4f, (float)viewport.Width / viewport.Height, 0.1f, 2000f);
 
             ViewProj = view*proj;
             
@@ -573,13 +572,12 @@ namespace LanlaVan
                 y4 = translateY + X1 * sinres + Y1 * cosres;
             }
             // texture values
-            this.tempRect = sourceRect;
             // UVs are in the range 0 to 1 of tex1. Example: a rect at x 32, width 32 on a 128-wide
             // texture gives u1 = 0.25 and u2 = 0.5.
-            u1 = (float)tempRect.X / (float)tex1.width;
-            v1 = (float)this.tempRect.Y / (float)tex1.height;
-            u2 = (float)(this.tempRect.X + this.tempRect.Width) / (float)tex1.width;
-            v2 = (float)(this.tempRect.Y + this.tempRect.Height) / (float)tex1.height;
+            u1 = (float)sourceRect.X / tex1.width;
+            v1 = (float)sourceRect.Y / tex1.height;
+            u2 = (float)(sourceRect.X + sourceRect.Width) / tex1.width;
+            v2 = (float)(sourceRect.Y + sourceRect.Height) / tex1.height;
 
             
                 if ((flip & FlipEffect.FlipVertically) != 0)
@@ -663,11 +661,10 @@ namespace LanlaVan
             p4 += scene_origin;
 
             // texture values
-            this.tempRect = sourceRect;
-            u1 = (float)tempRect.X / (float)tex1.width;
-            v1 = (float)this.tempRect.Y / (float)tex1.height;
-            u2 = (float)(this.tempRect.X + this.tempRect.Width) / (float)tex1.width;
-            v2 = (float)(this.tempRect.Y + this.tempRect.Height) / (float)tex1.height;
+            u1 = (float)sourceRect.X / tex1.width;
+            v1 = (float)sourceRect.Y / tex1.height;
+            u2 = (float)(sourceRect.X + sourceRect.Width) / tex1.width;
+            v2 = (float)(sourceRect.Y + sourceRect.Height) / tex1.height;
 
             if ((flip & FlipEffect.FlipVertically) != 0)
             {
@@ -1042,7 +1039,7 @@ namespace LanlaVan
 
             Vector2 width = new Vector2(1, fd[32].Height * default_font_size);
 
-            width.X = (float)text.Length * average_width;
+            width.X = text.Length * average_width;
             width.X *= scale;
             width.X += h_scaled * text.Length + (text_h_space * 0.5f);
             return width;
