@@ -90,7 +90,6 @@ namespace LanlaVan
 
         #region font
         float default_font_size = 0.5f;
-        bool font_tex_loaded = false;
         FontData[] fd;
         float font_depth;
         Matrix txwrld;
@@ -1077,9 +1076,6 @@ namespace LanlaVan
 
                     PixelBuffer pb = image.PixelBuffer[0];
 
-                    font_tex_loaded = true;
-
-
                     int tex_w = fontTexture.width;
                     int tex_h = fontTexture.height;
 
@@ -1090,8 +1086,6 @@ namespace LanlaVan
                     }
                     Color color;
                     
-                    float wpx = 1.0f / tex_w;
-                    float hpx = 1.0f / tex_h;
                     #region FontPrep
                     
                     int i = 32;
@@ -1099,9 +1093,6 @@ namespace LanlaVan
                     int y = 1;
                     bool jump = false;
                     bool atEnd = false;
-
-                    // error check
-                    color = pb.GetPixel<Color>(0, 0);
 
                     // Get font height
                     average_width = 1;
@@ -1111,7 +1102,6 @@ namespace LanlaVan
                     do
                     {
                         y++;
-                        pb = image.PixelBuffer[0];
                         color = pb.GetPixel<Color>(3, y);
                         // A marker is near-pure green: R below 5, G above 249, B below 5. Anything
                         // else counts as glyph pixels.
@@ -1136,7 +1126,6 @@ namespace LanlaVan
                     atEnd = false;
                     do
                     {
-                        pb = image.PixelBuffer[0];
 
                         // Green pixels are the gaps between glyphs and are skipped.
                         color = pb.GetPixel<Color>(x, y);
@@ -1159,7 +1148,6 @@ namespace LanlaVan
                                 // Reaching the edge forces a move to the next row.
                                 x++;
 
-                                pb = image.PixelBuffer[0];
                                 color = pb.GetPixel<Color>(x, y);
 
                                 if (color.R < 5 && color.G > 249 && color.B < 5)
