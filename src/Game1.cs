@@ -199,7 +199,6 @@ namespace LanlaVan
             swapChain.Dispose();          
             dev.Dispose();
             dvc.Dispose();
-            BackBuff_RendTargView.Dispose();           
         }
 
         public void Run()

@@ -118,8 +118,6 @@ namespace LanlaVan
             }
             // A disposed instance reports a zero size.
             width = 0; height = 0;
-            ResourceView = null;
-            texels = null;
             // signal that resources have been released
             disposed = true;
         }
