@@ -317,7 +317,7 @@ namespace LanlaVan
             // Done pre-compute
             dvc.OutputMerger.SetRenderTargets(BackBuff_RendTargView);                          
 
-            // SDFSpriteBatch for distorted with underwater shader
+            // SpriteBatchDistort draws the scene distorted with the underwater shader
             distortBatch.Begin(renderTarg.Texture, states.nonPremultiplied);
             distortBatch.Draw(new Rectangle(0, 0, SWidth, SHeight), Vector2.Zero, Vector2.One, 0, Color.White, SpriteBatchDistort.FlipEffect.None);
             

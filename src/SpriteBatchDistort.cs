@@ -260,7 +260,7 @@ namespace LanlaVan
             #endregion
 
             #region Matrices Load
-            // Setup the Determined
+            // Default camera view
             view = Matrix.LookAtRH(default_cam, new Vector3(default_cam.X, default_cam.Y, 0f), Vector3.Down);
             
             // 45-degree perspective. This is replaced when cameraFor2D is true.
@@ -344,7 +344,7 @@ namespace LanlaVan
         /// </summary>
         public void Use3DCamera()
         {
-            // Setup the Determined
+            // Default camera view
             view = Matrix.LookAtRH(default_cam, new Vector3(default_cam.X, default_cam.Y, 0f), Vector3.Down);
 
             proj = Matrix.PerspectiveFovRH((float)Math.PI / 4f, (float)viewport.Width / viewport.Height, 0.1f, 2000f);
@@ -947,7 +947,7 @@ namespace LanlaVan
             // If a sprite draw already ran Setup, the pipeline is still configured for it.
             if (vertex_count < 3) Setup();
 
-            // setup font texture in shader
+            // number of indices to draw
             int textIndexCount = (texvert_count / 2) * 3;
 
             // This replaces any sprite vertices in the shared buffer, so sprite drawing must be
@@ -1221,7 +1221,6 @@ namespace LanlaVan
 
         /// <summary>
         /// Draw a default font string faster than DrawString.
-        /// In OutputWindow there are versions of DrawString that accept extra options
         /// EndText() should be called after this to render it
         /// </summary>
         /// <param name="text">new font string to have made</param>
