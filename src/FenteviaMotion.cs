@@ -81,28 +81,28 @@ namespace LanlaVan
             FenteviaKey key = null;
             foreach (string line in File.ReadAllLines(name + ".txt"))
             {
-                string[] w = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-                if (w.Length == 0 || w[0].StartsWith("#"))
+                string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length == 0 || words[0].StartsWith("#"))
                     continue;
 
-                switch (w[0])
+                switch (words[0])
                 {
                     case "part":
-                        partIndex[w[1]] = parts.Count;
-                        parts.Add(new Rectangle(int.Parse(w[2]), int.Parse(w[3]), int.Parse(w[4]), int.Parse(w[5])));
+                        partIndex[words[1]] = parts.Count;
+                        parts.Add(new Rectangle(int.Parse(words[2]), int.Parse(words[3]), int.Parse(words[4]), int.Parse(words[5])));
                         break;
                     case "anim":
-                        animation = new FenteviaAnimation { sheet = w[1], name = w[2], loop = w[3] == "loop" };
+                        animation = new FenteviaAnimation { sheet = words[1], name = words[2], loop = words[3] == "loop" };
                         anim.Add(animation);
                         break;
                     case "key":
-                        key = new FenteviaKey { time = Number(w[1]), corners = new Vector2[parts.Count * 4] };
+                        key = new FenteviaKey { time = Number(words[1]), corners = new Vector2[parts.Count * 4] };
                         animation.keys.Add(key);
                         break;
                     default:
-                        int first = partIndex[w[0]] * 4;
+                        int first = partIndex[words[0]] * 4;
                         for (int c = 0; c < 4; c++)
-                            key.corners[first + c] = new Vector2(Number(w[1 + c * 2]) * rescale.X, Number(w[2 + c * 2]) * rescale.Y);
+                            key.corners[first + c] = new Vector2(Number(words[1 + c * 2]) * rescale.X, Number(words[2 + c * 2]) * rescale.Y);
                         break;
                 }
             }
