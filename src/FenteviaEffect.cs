@@ -46,20 +46,20 @@ namespace LanlaVan
             }
 
             //CONSTANT BUFFER - PASS DATA TO SHADER
-            int s = Marshal.SizeOf(typeof(CBUFFER_PS));
+            int size = Marshal.SizeOf(typeof(CBUFFER_PS));
 
             // The size comes from the layout of CBUFFER_PS. Direct3D 11 requires a constant
             // buffer's size to be a multiple of 16 bytes, so the struct must keep that size and
             // match the shader's register layout.
-            BufferDescription t = new BufferDescription(   //create buffer description
-                s,                                         //size
+            BufferDescription description = new BufferDescription(   //create buffer description
+                size,                                      //size
                 ResourceUsage.Dynamic,                     //usage
                 BindFlags.ConstantBuffer,                  //flags
                 CpuAccessFlags.Write,                      //options
                 ResourceOptionFlags.None,
                 0);
 
-            constantBufferPS = new Buffer(dev, t);   //create buffer from description 
+            constantBufferPS = new Buffer(dev, description);   //create buffer from description 
         }
 
         //---------------------------------------------------------
@@ -68,20 +68,20 @@ namespace LanlaVan
         public void UpdateVars()
         {
             if ((constantBufferPS == null) || (PS == null)) return;
-            DataStream d;
+            DataStream stream;
 
             // WriteDiscard throws away the old contents, so the whole struct is written each time.
             // This mapping needs the Dynamic usage and CPU write access set in the constructor.
             dvc.MapSubresource(constantBufferPS,
                           MapMode.WriteDiscard,
                           MapFlags.None,
-                          out d);
+                          out stream);
 
-            d.Write<CBUFFER_PS>(vars);
+            stream.Write<CBUFFER_PS>(vars);
 
             // The buffer must be unmapped before the GPU can use it.
             dvc.UnmapSubresource(constantBufferPS, 0);  //commit to graphic card
-            d.Dispose();
+            stream.Dispose();
 
             // Slot 0 must match the register index the shader declares for this buffer.
             dvc.PixelShader.SetConstantBuffer(0, constantBufferPS);
