@@ -1126,7 +1126,6 @@ namespace LanlaVan
                     atEnd = false;
                     do
                     {
-
                         // Green pixels are the gaps between glyphs and are skipped.
                         color = pb.GetPixel<Color>(x, y);
 
