@@ -82,7 +82,8 @@ namespace LanlaVan
             FenteviaKey to = keys[Math.Min(k + 1, keys.Count - 1)];
             float amount = (to.time > from.time) ? (time - from.time) / (to.time - from.time) : 0.0f;
 
-            corners = new Vector2[from.corners.Length];
+            if (corners.Length != from.corners.Length)
+                corners = new Vector2[from.corners.Length];
             for (int i = 0; i < corners.Length; i++)
                 corners[i] = Vector2.Lerp(from.corners[i], to.corners[i], amount);
         }
