@@ -20,7 +20,6 @@ namespace SharpDX.Windows
         {
             bool alive = true;
             form.FormClosed += (sender, e) => alive = false;
-            form.Disposed += (sender, e) => alive = false;
             while (true)
             {
                 Application.DoEvents();
