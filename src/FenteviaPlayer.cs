@@ -23,6 +23,7 @@ namespace LanlaVan
         private int current;
         private float time;
         private Vector2[] corners = new Vector2[0];
+        private Vector2[] quad = new Vector2[4];
 
         public FenteviaPlayer(string sheetName, Vector2 pos, FenteviaMotion fenteviaMotion, SpriteBatchDistort distortBatch)
         {
@@ -95,16 +96,15 @@ namespace LanlaVan
         public void Draw(Color color)
         {
             Vector2 offset = motion.anim[current].default_offset;
-            Vector2[] c = new Vector2[4];
             for (int part = 0; part < corners.Length / 4; part++)
             {
                 for (int i = 0; i < 4; i++)
                 {
-                    c[i] = corners[part * 4 + i] + offset;
+                    quad[i] = corners[part * 4 + i] + offset;
                     if (flip)
-                        c[i].X = -c[i].X;
+                        quad[i].X = -quad[i].X;
                 }
-                batch.DrawTransformedVertices(motion.parts[part], position, c[0], c[1], c[2], c[3], color);
+                batch.DrawTransformedVertices(motion.parts[part], position, quad[0], quad[1], quad[2], quad[3], color);
             }
         }
     }
